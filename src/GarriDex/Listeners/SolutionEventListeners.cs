@@ -1,0 +1,28 @@
+using GarriDex.Tools.Proj;
+using EnvDTE;
+using EnvDTE80;
+using System;
+
+namespace GarriDex.Listeners
+{
+    class SolutionEventListeners
+    {
+        private static EnvDTE80.Events2 m_events;
+        private static SolutionEvents m_solutionEvents;
+
+        /// <summary>
+        /// Settings are read first because creating and upgrading the project come after them; the
+        /// upgrade waits until creation has finished.
+        /// </summary>
+        private static async void m_solutionEvents_ProjectAdded(EnvDTE.Project Project)
+        {
+            SolutionSetting.Instance.ReadSettings(Project);
+            await ProjectActions.CreateIfNeed(Project).HandleErrors("Creating Project");
+            await ProjectActions.InitEgretProject(Project).HandleErrors("Upgrade Project");
+        }
+
+        private static async void m_solutionEvents_Opened()
+        {
+        }
+    }
+}
