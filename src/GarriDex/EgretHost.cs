@@ -20,8 +20,6 @@ namespace GarriDex
 
         public async static Task<ProcessResult> CreateProject(string projectFolder, EnvDTE.Project project = null, string type = "", string runtime = "", string version = "")
         {
-            project = project ?? ProjectHelper.GetActiveProject();
-
             projectFolder = SafeDirName(projectFolder);
             // The tool creates into a sibling temp folder, and the files are then moved into the
             // real folder. The "-egret-temp" suffix must stay in step with the Replace below and
@@ -80,10 +78,14 @@ namespace GarriDex
             var filesNew = GetAllFiles(projectFolder);
 
             // The project is passed in explicitly so the added files go to the project being
-            // created, not whichever project is active.
-            ApplyFileChanges(filesExist, filesNew, project);
+            // created, not whichever project is active. Without one (the create wizard, whose
+            // project file lists the files itself) no project is changed.
+            if (project != null)
+            {
+                ApplyFileChanges(filesExist, filesNew, project);
 
-            project.Save("");
+                project.Save("");
+            }
 
             return result;
         }
@@ -286,7 +288,7 @@ namespace GarriDex
 
             var args = string.Format("startserver -serveronly -sourcemap --port {0}", port);
             var sf = EgretCmdPath;
-            var startInfo = new ProcessStartInfo("egret", args)
+            var startInfo = new ProcessStartInfo(sf, args)
             {
                 WindowStyle = ProcessWindowStyle.Hidden,
                 WorkingDirectory = folder
@@ -367,16 +369,16 @@ namespace GarriDex
                     }
                     if (File.Exists(file))
                     {
-                        // Quoted so a path containing spaces is passed to ProcessStartInfo as a
+                        // Left unquoted: ProcessStartInfo takes a path containing spaces as a
                         // single file name.
-                        _egretPath = "\"" + file + "\"";
+                        _egretPath = file;
                         return _egretPath;
                     }
                 }
 
                 //2. local
                 var root = Path.GetDirectoryName(typeof(EgretHost).Assembly.Location);
-                _egretPath = "\"" + Path.Combine(root, @"Resources\egret.cmd") + "\"";
+                _egretPath = Path.Combine(root, @"Resources\egret.cmd");
                 return _egretPath;
             }
         }

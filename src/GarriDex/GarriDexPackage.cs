@@ -1,9 +1,6 @@
 using EnvDTE80;
-using Microsoft.VisualStudio.ComponentModelHost;
-using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using Microsoft.VisualStudio.Text.Editor;
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -13,7 +10,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Windows;
 using EnvDTE;
-using Microsoft.Build.Evaluation;
 using Newtonsoft.Json;
 using GarriDex;
 using GarriDex.UI;
@@ -132,6 +128,8 @@ namespace GarriDex
                 // Build commands go to the solution-explorer set, the wizard commands to the
                 // package command set.
                 new BuildMenu(DTE, mcs).SetupCommands();
+
+                mcs.AddCommand(new MenuCommand(ShowToolWindow, new CommandID(GuidList.guidGarriDexCmdSet, (int)PkgCmdIDList.cmdidEgretTool)));
 
                 Microsoft.VisualStudioTools.Command[] commandsToRegister = new Microsoft.VisualStudioTools.Command[]{
                     new ImportWizardCommand(),

@@ -11,6 +11,7 @@ using EnvDTE;
 using GarriDex.Helpers;
 using GarriDex.UI.Create;
 using GarriDex.UI;
+using GarriDex.Listeners;
 
 namespace GarriDex {
 	class ProjectActions {
@@ -109,6 +110,11 @@ namespace GarriDex {
 					await UpdateEgretCMD(project).HandleErrors("Update Egret CMD");
 
 					AddTypeScriptWithinProject(project);
+
+					if (NeedUpgrade(project)) {
+						await UpgradeProject(project).HandleErrors("Upgrade Project");
+					}
+					FileSystemEventListeners.AddFileWatch(project);
 				}
 			}
 		}
@@ -124,7 +130,7 @@ namespace GarriDex {
 				try {
 					// egret.cmd passes every argument (%*) on to the Egret command. It is written
 					// in the system's default ANSI code page.
-					System.IO.File.WriteAllText(cmdPath, string.Format("{0} %*",EgretHost.EgretCmdPath), System.Text.Encoding.Default);
+					System.IO.File.WriteAllText(cmdPath, string.Format("\"{0}\" %*",EgretHost.EgretCmdPath), System.Text.Encoding.Default);
 				} catch (Exception e) {
 					Logger.Log(e);
 				}

@@ -61,48 +61,57 @@ namespace GarriDex.Commands
                           Logger.Log("Create exit code:" + t.Result.ExitCode);
                       }
                       CreateWebConfig(projectFolder);
-                      settings.CreateRequestedProjectAsync().ContinueWith(tt =>
-                      {
-                          string createdSolution;
-                          try
-                          {
-                              // Result rethrows a failure as AggregateException. Its inner
-                              // exception decides which message is shown.
-                              createdSolution = tt.Result;
-                          }
-                          catch (AggregateException ae)
-                          {
-                              if (ae.InnerException is UnauthorizedAccessException)
-                              {
-                                  MessageBox.Show("Some file paths could not be accessed." + Environment.NewLine + "Try moving your source code to a location where you can read and write files.");
-                              }
-                              else
-                              {
-                                  string unknownException = String.Empty;
-                                  if (ae.InnerException != null)
-                                  {
-                                      unknownException = "(" + ae.InnerException.GetType().Name + ") ";
-                                  }
-                                  MessageBox.Show("An unexpected error " + unknownException + "occurred while creating your project.");
-                              }
-                              return;
-                          }
-                          if (File.Exists(createdSolution))
-                          {
-                              object o = null;
-                              // Quoted so a path containing spaces reaches OpenProject as one
-                              // argument.
-                              object argIn = "\"" + createdSolution + "\"";
-                              GarriDexPackage.DTE.Commands.Raise(VSConstants.GUID_VSStandardCommandSet97.ToString("B"), (int)VSConstants.VSStd97CmdID.OpenProject, ref argIn, ref o);
-                              // A cleared status bar marks success.
-                              statusBar.SetText(string.Empty);
-                          }
-                          else
-                          {
-                              statusBar.SetText("An error occurred and your project was not created.");
-                          }
-                      }, TaskScheduler.FromCurrentSynchronizationContext());
+                      OpenRequestedProject(settings, statusBar);
                   }, TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
+        /// <summary>
+        /// Writes the project file through settings, then opens it. A failure is shown in a message
+        /// box and on the status bar.
+        /// </summary>
+        internal static Task OpenRequestedProject(ImportSettings settings, IVsStatusbar statusBar)
+        {
+            return settings.CreateRequestedProjectAsync().ContinueWith(tt =>
+            {
+                string createdSolution;
+                try
+                {
+                    // Result rethrows a failure as AggregateException. Its inner
+                    // exception decides which message is shown.
+                    createdSolution = tt.Result;
+                }
+                catch (AggregateException ae)
+                {
+                    if (ae.InnerException is UnauthorizedAccessException)
+                    {
+                        MessageBox.Show("Some file paths could not be accessed." + Environment.NewLine + "Try moving your source code to a location where you can read and write files.");
+                    }
+                    else
+                    {
+                        string unknownException = String.Empty;
+                        if (ae.InnerException != null)
+                        {
+                            unknownException = "(" + ae.InnerException.GetType().Name + ") ";
+                        }
+                        MessageBox.Show("An unexpected error " + unknownException + "occurred while creating your project.");
+                    }
+                    return;
+                }
+                if (File.Exists(createdSolution))
+                {
+                    object o = null;
+                    // Quoted so a path containing spaces reaches OpenProject as one
+                    // argument.
+                    object argIn = "\"" + createdSolution + "\"";
+                    GarriDexPackage.DTE.Commands.Raise(VSConstants.GUID_VSStandardCommandSet97.ToString("B"), (int)VSConstants.VSStd97CmdID.OpenProject, ref argIn, ref o);
+                    // A cleared status bar marks success.
+                    statusBar.SetText(string.Empty);
+                }
+                else
+                {
+                    statusBar.SetText("An error occurred and your project was not created.");
+                }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         public override int CommandId

@@ -115,7 +115,7 @@ namespace GarriDex.Listeners
                 if (t.Item3 > task.Item3) return true;
                 return false;
             });
-            queue.Insert(index + 1, task);
+            queue.Insert(index < 0 ? queue.Count : index, task);
             // A worker is started only when none is marked running. A running worker picks up the
             // new entry itself.
             if (CurrentState == State.Running) return;

@@ -9,11 +9,6 @@ using System.Threading.Tasks;
 using GarriDex.Tools.Proj;
 using Microsoft.VisualStudio.Shell.Interop;
 using GarriDex.Actions;
-using GarriDex.Tools.Log;
-using GarriDex.Tools.Proj.Templates;
-using Microsoft.VisualStudio.ComponentModelHost;
-using Microsoft.VisualStudio.Editor;
-using Microsoft.VisualStudio.Text;
 
 namespace GarriDex.Listeners
 {
@@ -36,6 +31,25 @@ namespace GarriDex.Listeners
         private static Dictionary<string, Func<ProjectItem, Task>> FileAddedActions = null;
         private static Dictionary<string, Func<ProjectItem, Task>> FileRemovedActions = null;
         private static Dictionary<string, Func<ProjectItem, Task>> FileRenamedActions = null;
+
+        public static void Listen(DTE2 dte)
+        {
+            FileAddedActions = new Dictionary<string, Func<ProjectItem, Task>>
+            {
+                { ".ts", AddTypeScriptFile },
+                { ".as", AddAS3File }
+            };
+            FileRemovedActions = new Dictionary<string, Func<ProjectItem, Task>> { { ".ts", RemovedTypeScriptFile } };
+            FileRenamedActions = new Dictionary<string, Func<ProjectItem, Task>> { { ".ts", RenamedTypeScriptFile } };
+
+            m_events = (Events2)dte.Events;
+            m_projectEvents = m_events.ProjectItemsEvents;
+            m_docEvents = m_events.DocumentEvents;
+            m_projectEvents.ItemAdded += m_projectEvents_ItemAdded;
+            m_projectEvents.ItemRemoved += m_projectEvents_ItemRemoved;
+            m_projectEvents.ItemRenamed += m_projectEvents_ItemRenamed;
+            m_docEvents.DocumentSaved += m_docEvents_DocumentSaved;
+        }
 
         private static void m_docEvents_DocumentSaved(Document doc)
         {

@@ -10,6 +10,14 @@ namespace GarriDex.Listeners
         private static EnvDTE80.Events2 m_events;
         private static SolutionEvents m_solutionEvents;
 
+        public static void Listen(DTE2 dte)
+        {
+            m_events = (Events2)dte.Events;
+            m_solutionEvents = m_events.SolutionEvents;
+            m_solutionEvents.Opened += m_solutionEvents_Opened;
+            m_solutionEvents.ProjectAdded += m_solutionEvents_ProjectAdded;
+        }
+
         /// <summary>
         /// Settings are read first because creating and upgrading the project come after them; the
         /// upgrade waits until creation has finished.
@@ -23,6 +31,9 @@ namespace GarriDex.Listeners
 
         private static async void m_solutionEvents_Opened()
         {
+            SolutionSetting.Instance.ReadSettings();
+            await ProjectActions.CreateIfNeed().HandleErrors("Creating Project");
+            await ProjectActions.InitEgretProject().HandleErrors("Upgrade Project");
         }
     }
 }

@@ -64,7 +64,7 @@ namespace GarriDex.UI.Create
         public CreateDialog()
         {
             this.InitializeComponent();
-            this.ImportWizardTitle.Text = Resources.CreateNewEgretProject;
+            this.ImportWizardTitle.Text = GarriDex.Resources.CreateNewEgretProject;
             // Clears any XAML items first, because setting ItemsSource while Items holds entries
             // throws.
             Templates.Items.Clear();
@@ -116,7 +116,7 @@ namespace GarriDex.UI.Create
             Templates.ItemsSource = from t in templates
                                     select new EgretProjectTemplate(
                                         t["name"].Value<string>(), 
-                                        t["displayName"].Value<string>());
+                                        t["displayName"]?.Value<string>());
         }
 
 

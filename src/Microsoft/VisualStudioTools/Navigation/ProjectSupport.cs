@@ -16,6 +16,11 @@ namespace Microsoft.VisualStudioTools.Navigation {
         IVsSimpleObjectList2 GetSearchList();
     }
 
+    /// <summary>
+    /// Lines firstLine to lastLine of a document's text changed.
+    /// </summary>
+    internal delegate void TextLineChangeEvent(IVsTextLines lines, int firstLine, int lastLine);
+
     internal interface ILibraryManager {
         void RegisterHierarchy(IVsHierarchy hierarchy);
         void UnregisterHierarchy(IVsHierarchy hierarchy);
