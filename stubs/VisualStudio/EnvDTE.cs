@@ -59,6 +59,7 @@ namespace EnvDTE
                 projects.AddRange(Directory.GetFiles(Path.GetFullPath(folder), "*.csproj", SearchOption.AllDirectories).Select(f => new Project(dte, f)));
             }
             dte.Selected = projects.FirstOrDefault();
+            Host.Current.Print("[solution] opened " + folder + ": " + string.Join(", ", projects.Select(p => p.Name)));
             dte.Raise(() => dte.Events2.SolutionEvents.RaiseOpened());
         }
 
@@ -67,6 +68,7 @@ namespace EnvDTE
         {
             var project = new Project(dte, Path.GetFullPath(FileName));
             lock (projects) projects.Add(project);
+            Host.Current.Print("[solution] added " + project.FullName);
             dte.Selected = project;
             dte.Raise(() => dte.Events2.SolutionEvents.RaiseProjectAdded(project));
             return project;
