@@ -2,6 +2,7 @@ using GarriDex.Commands;
 using GarriDex.Helpers;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -39,6 +40,8 @@ namespace GarriDex
 
             var result = await Execute(args, projectFolder);
 
+            // A failed create may leave no temp folder; an empty one lets the steps below go on.
+            Directory.CreateDirectory(projectFolderTemp);
             //move back
             foreach (var file in Directory.GetFiles(projectFolderTemp, "*.*", SearchOption.AllDirectories))
             {
@@ -53,8 +56,8 @@ namespace GarriDex
                         Directory.CreateDirectory(dir);
                     }
                     // File.Move throws if the target already exists, so a file already in the
-                    // project folder stays as it was and the generated copy is left in the temp
-                    // folder.
+                    // project folder stays as it was and the generated copy is deleted with the
+                    // temp folder.
                     File.Move(file, fileNew);
                     File.Delete(file);
                 }
@@ -69,9 +72,9 @@ namespace GarriDex
             var dirs = Directory.GetDirectories(projectFolderTemp, "*", SearchOption.AllDirectories).OrderByDescending(d => d.Length);
             foreach (var dir in dirs)
             {
-                Directory.Delete(dir);
+                Directory.Delete(dir, true);
             }
-            Directory.Delete(projectFolderTemp);
+            Directory.Delete(projectFolderTemp, true);
 
 
             CreateWizardCommand.CreateWebConfig(projectFolder);
@@ -225,7 +228,7 @@ namespace GarriDex
         public async static Task Versions()
         {
             var pResult = await Execute("versions").HandleErrors("Print Egret Versions");
-            var lines = (pResult.Output ?? "").Split('\n');
+            var lines = (pResult?.Output ?? "").Split('\n');
             // Matches lines such as "Egret Engine 2.0.3 <root>": three dotted numbers, a space,
             // then the install root.
             var regEgret = new System.Text.RegularExpressions.Regex(@"Egret Engine ((?:\d+\.){2}\d+) (.+)");
@@ -252,7 +255,7 @@ namespace GarriDex
             // The first x.y.z number in the output is taken as the version. The rest of the line
             // after the installation-path label, in English or Chinese, is the root.
             var regEgret = new System.Text.RegularExpressions.Regex(@"((?:\d+\.){2}\d+)[\S\s]*(?:(?:Egret installation path\: )|(?:Egret安装路径：))(.*)");
-            var m = regEgret.Match(pResult.Output ?? "");
+            var m = regEgret.Match(pResult?.Output ?? "");
             if (m != null && m.Success)
             {
                 version = m.Groups[1].Value;
@@ -270,7 +273,8 @@ namespace GarriDex
             }
         }
 
-        static Dictionary<int, Process> Servers = new Dictionary<int, Process>();
+        // Read and changed from the caller's thread and from each server's worker thread.
+        static ConcurrentDictionary<int, Process> Servers = new ConcurrentDictionary<int, Process>();
 
         public static void StartServer(int port, string folder)
         {
@@ -297,16 +301,16 @@ namespace GarriDex
             {
                 StartInfo = startInfo
             };
-            // The entry is added before the process starts, so a second call for the same port
-            // right away finds it.
-            Servers.Add(port, serverProcess);
+            // The process starts before its entry is added, so a second call for the same port
+            // right away finds a started process.
+            serverProcess.Start();
+            Servers[port] = serverProcess;
             ThreadPool.QueueUserWorkItem(_ =>
             {
-                serverProcess.Start();
                 serverProcess.WaitForExit();
                 // The entry is removed when the server exits, which frees the port for a later
                 // StartServer.
-                Servers.Remove(port);
+                Servers.TryRemove(port, out var exited);
             });
         }
 
@@ -315,7 +319,8 @@ namespace GarriDex
             if (Servers.Count == 0) return;
             foreach (var process in Servers.Values)
             {
-                process.Close();
+                // Killed, not only closed, so the server stops and frees its port.
+                if (!process.HasExited) process.Kill();
             }
             // Clearing the map here lets StartServer start new servers on the same ports.
             Servers.Clear();

@@ -47,7 +47,8 @@ namespace GarriDex
                 var pathArr = path.Split(';');
                 foreach (var p in pathArr)
                 {
-                    var finalPath = Path.Combine(p, "node.exe");
+                    // A PATH entry may be wrapped in quotes, which Path.Combine does not take.
+                    var finalPath = Path.Combine(p.Trim('"'), "node.exe");
                     if (File.Exists(finalPath))
                     {
                         _nodePath = finalPath;

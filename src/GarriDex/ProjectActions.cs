@@ -31,9 +31,11 @@ namespace GarriDex {
 					if (result ?? false) {
 						var bar = ProgressBar.Show(Resources.EgretCreatingProject);
 
-						await CreateProject(project, 
+						// WhenAny does not rethrow, so a failed create is only logged and the bar
+						// still closes.
+						await Task.WhenAny(CreateProject(project, 
 							create.TemplateName, 
-							create.SelectedVersion).HandleErrors("Create Project");
+							create.SelectedVersion).HandleErrors("Create Project"));
 						SolutionSetting.Instance.Projects[project].TemplateCopied = true;
 						SolutionSetting.Instance.RemoveSetting(project);
 

@@ -73,18 +73,27 @@ namespace GarriDex
             // The blocking read and wait run on a pool thread rather than the caller's thread.
             ThreadPool.QueueUserWorkItem(new WaitCallback((_) =>
             {               
-                p.Start();
-                // Output is drained before WaitForExit so that a full pipe buffer cannot stall the
-                // child.
-                var standardOutput = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                var result = new ProcessResult()
+                try
                 {
-                    ExitCode = p.ExitCode,
-                    Output = standardOutput,
-                    Process = p
-                };
-                processTaskCompletionSource.TrySetResult(result);                
+                    p.Start();
+                    // Both outputs are drained before WaitForExit so that a full pipe buffer cannot
+                    // stall the child; standard error is read and dropped.
+                    p.BeginErrorReadLine();
+                    var standardOutput = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    var result = new ProcessResult()
+                    {
+                        ExitCode = p.ExitCode,
+                        Output = standardOutput,
+                        Process = p
+                    };
+                    processTaskCompletionSource.TrySetResult(result);                
+                }
+                catch (Exception ex)
+                {
+                    // A process that cannot start or be read faults the task instead of the host.
+                    processTaskCompletionSource.TrySetException(ex);
+                }
             }));
             return processTaskCompletionSource.Task;            
         }

@@ -1,9 +1,6 @@
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading.Tasks;
 using EnvDTE;
 using GarriDex.Listeners;
@@ -16,6 +13,18 @@ namespace GarriDex.Tests
     public class LifecycleTests
     {
         static string Property(Project project, string name) => (string)project.Properties.Item("WebApplication." + name).Value;
+
+        static string Page(object port)
+        {
+            try
+            {
+                return new WebClient().DownloadString("http://127.0.0.1:" + port + "/index.html");
+            }
+            catch (WebException)
+            {
+                return null;
+            }
+        }
 
         static string EgretVersionOf(string root) => (string)JObject.Parse(File.ReadAllText(Path.Combine(root, "egretProperties.json")))["egret_version"];
 
@@ -71,6 +80,14 @@ namespace GarriDex.Tests
             TestHost.WaitFor(() => TestHost.HasItem(enemy) && File.Exists(Path.Combine(root, "bin-debug", "Enemy.js")));
             File.Delete(enemy);
             TestHost.WaitFor(() => !TestHost.HasItem(enemy));
+
+            // A build that fails, here because egret cannot start, is logged and the host goes on.
+            var failed = TestHost.Count("thrown when Build Project");
+            TestHost.WithoutEgret(() =>
+            {
+                File.WriteAllText(enemy, "class Enemy {}");
+                TestHost.WaitFor(() => TestHost.Count("thrown when Build Project") > failed);
+            });
         }
 
         [Fact]
@@ -90,6 +107,14 @@ namespace GarriDex.Tests
             TestHost.WaitFor(() => files.All(TestHost.HasItem));
             var order = project.ProjectItems.Select(i => i.FileNames[1]).Where(files.Contains);
             Assert.Equal(new[] { files[2], files[0], files[1] }, order);
+
+            // Events that watcher threads queue at once are each handled once.
+            var many = Enumerable.Range(0, 40).Select(i => Path.Combine(root, "M" + i + ".ts")).ToArray();
+            foreach (var file in many) File.WriteAllText(file, "");
+            Parallel.ForEach(many, file => scheduler.Queue(project, new FileSystemEventArgs(WatcherChangeTypes.Created, root, Path.GetFileName(file))));
+            TestHost.WaitFor(() => many.All(TestHost.HasItem));
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(many.Length, project.ProjectItems.Count(i => many.Contains(i.FileNames[1])));
         }
 
         [Fact]
@@ -97,29 +122,23 @@ namespace GarriDex.Tests
         {
             var project = TestHost.CreateGame();
             var port = Property(project, "DevelopmentServerPort");
-            var servers = (Dictionary<int, Process>)typeof(EgretHost).GetField("Servers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             try
             {
-                TestHost.Type("build");
-
-                string page = null;
-                TestHost.WaitFor(() =>
+                // A second build right after the first finds its server and starts none.
+                TestHost.Host.Invoke(() =>
                 {
-                    try
-                    {
-                        page = new WebClient().DownloadString("http://127.0.0.1:" + port + "/index.html");
-                    }
-                    catch (WebException)
-                    {
-                    }
-                    return page != null;
+                    TestHost.Type("build");
+                    TestHost.Type("build");
                 });
-                Assert.Contains("Main.js", page);
+
+                TestHost.WaitFor(() => Page(port) != null);
+                Assert.Contains("Main.js", Page(port));
             }
             finally
             {
-                foreach (var server in servers.Values.ToArray()) server.Kill();
+                EgretHost.StopServers();
             }
+            TestHost.WaitFor(() => Page(port) == null);
         }
 
         [Fact]

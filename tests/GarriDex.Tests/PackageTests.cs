@@ -30,7 +30,7 @@ namespace GarriDex.Tests
             var path = System.Environment.GetEnvironmentVariable("PATH");
             try
             {
-                System.Environment.SetEnvironmentVariable("PATH", "/nowhere;" + folder);
+                System.Environment.SetEnvironmentVariable("PATH", "/nowhere;\"" + folder + "\"");
                 Assert.Equal(node, NodeHost.NodePath);
                 var result = NodeHost.Execute("hello").Result;
                 Assert.Equal("node ran with hello", result.Output.Trim());

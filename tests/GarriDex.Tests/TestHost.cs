@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using EnvDTE;
 using VisualStudioHost;
@@ -17,6 +18,8 @@ namespace GarriDex.Tests
     static class TestHost
     {
         static readonly List<string> lines = new List<string>();
+
+        static int lostBuilds;
 
         static readonly Lazy<Host> host = new Lazy<Host>(Start);
 
@@ -62,7 +65,7 @@ namespace GarriDex.Tests
             do
             {
                 started = Count("[output] Building ");
-                WaitFor(() => Count("[output] Building ") == Count("Build finished"));
+                WaitFor(() => Count("[output] Building ") - lostBuilds <= Count("Build finished"));
                 System.Threading.Thread.Sleep(800);
             }
             while (started != Count("[output] Building "));
@@ -70,6 +73,25 @@ namespace GarriDex.Tests
             Directory.CreateDirectory(folder);
             Type("open " + folder);
             return folder;
+        }
+
+        /// <summary>Runs the action with the egret command line missing; the builds it starts
+        /// never finish.</summary>
+        public static void WithoutEgret(Action action)
+        {
+            var egretPath = typeof(EgretHost).GetField("_egretPath", BindingFlags.NonPublic | BindingFlags.Static);
+            var egret = egretPath.GetValue(null);
+            var builds = Count("[output] Building ");
+            try
+            {
+                egretPath.SetValue(null, Path.Combine(Path.GetTempPath(), "no-egret", "egret.cmd"));
+                action();
+            }
+            finally
+            {
+                egretPath.SetValue(null, egret);
+                lostBuilds += Count("[output] Building ") - builds;
+            }
         }
 
         public static Project FindProject(string name)

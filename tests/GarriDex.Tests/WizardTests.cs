@@ -14,6 +14,8 @@ namespace GarriDex.Tests
         public void CreateWizardCreatesAndOpensTheProjectInAnEmptySolution()
         {
             var folder = Path.Combine(TestHost.NewSolution(), "Shooter");
+            Directory.CreateDirectory(Path.Combine(folder, "src"));
+            File.WriteAllText(Path.Combine(folder, "src", "Main.ts"), "class Mine {}");
 
             TestHost.Type("invoke 0x103 Shooter|" + folder + "|gui");
 
@@ -23,8 +25,22 @@ namespace GarriDex.Tests
             Assert.Equal("gui", (string)JObject.Parse(File.ReadAllText(Path.Combine(folder, "egretProperties.json")))["type"]);
             Assert.True(File.Exists(Path.Combine(folder, "web.config")));
             Assert.False(Directory.Exists(folder + "-egret-temp"));
+            Assert.Equal("class Mine {}", File.ReadAllText(Path.Combine(folder, "src", "Main.ts")));
             TestHost.WaitFor(() => TestHost.Last("[status]") == "[status] ");
             Assert.True(ProjectHelper.IsEgretProject(TestHost.FindProject("Shooter")));
+        }
+
+        [Fact]
+        public void CreateWizardSaysSoWhenEgretCannotStart()
+        {
+            var folder = Path.Combine(TestHost.NewSolution(), "Broken");
+
+            TestHost.WithoutEgret(() =>
+            {
+                TestHost.Type("invoke 0x103 Broken|" + folder);
+
+                TestHost.WaitFor(() => TestHost.Last("[status]") == "[status] Creating project failed.");
+            });
         }
 
         [Fact]

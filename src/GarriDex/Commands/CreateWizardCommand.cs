@@ -56,6 +56,14 @@ namespace GarriDex.Commands
             EgretHost.CreateProject(projectFolder, null, engineModule, template, "")
                   .ContinueWith(t =>
                   {
+                      // A faulted create, such as a tool that fails to start, is shown as failed.
+                      if (t.IsFaulted)
+                      {
+                          Logger.Log(t.Exception);
+                          statusBar.SetText("Creating project failed.");
+                          Logger.ShowMessage("Failed to create egret project: " + t.Exception.InnerException.Message, "GarriDex");
+                          return;
+                      }
                       if (t.Result.ExitCode != 0)
                       {
                           Logger.Log("Create exit code:" + t.Result.ExitCode);

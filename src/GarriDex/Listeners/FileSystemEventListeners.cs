@@ -110,15 +110,21 @@ namespace GarriDex.Listeners
         public void Queue(EnvDTE.Project project, FileSystemEventArgs args, int delay = 0)
         {
             var task = new Tuple<EnvDTE.Project, FileSystemEventArgs, DateTime>(project, args, DateTime.Now.AddMilliseconds(delay));
-            var index = queue.FindIndex((Tuple<EnvDTE.Project, FileSystemEventArgs, DateTime> t) =>
+            // Watcher threads and the worker share the queue and the state, so both are used under
+            // the queue's lock.
+            lock (queue)
             {
-                if (t.Item3 > task.Item3) return true;
-                return false;
-            });
-            queue.Insert(index < 0 ? queue.Count : index, task);
-            // A worker is started only when none is marked running. A running worker picks up the
-            // new entry itself.
-            if (CurrentState == State.Running) return;
+                var index = queue.FindIndex((Tuple<EnvDTE.Project, FileSystemEventArgs, DateTime> t) =>
+                {
+                    if (t.Item3 > task.Item3) return true;
+                    return false;
+                });
+                queue.Insert(index < 0 ? queue.Count : index, task);
+                // A worker is started only when none is marked running. A running worker picks up
+                // the new entry itself.
+                if (CurrentState == State.Running) return;
+                CurrentState = State.Running;
+            }
             ThreadPool.QueueUserWorkItem(_ =>
                 {
                     Run();
@@ -129,23 +135,37 @@ namespace GarriDex.Listeners
         {
             CurrentState = State.Running;
             Tuple<EnvDTE.Project, FileSystemEventArgs, DateTime> nextTask;
-            while (queue.Count > 0)
+            while (true)
             {
-                nextTask = queue[0];
-                if (nextTask == null)
+                lock (queue)
                 {
-                    queue.RemoveAt(0);
-                    continue;
+                    // Pending is set under the lock that Queue reads it under, so an entry queued
+                    // once the queue is empty starts a new worker.
+                    if (queue.Count == 0)
+                    {
+                        CurrentState = State.Pending;
+                        break;
+                    }
+                    nextTask = queue[0];
+                    if (nextTask == null)
+                    {
+                        queue.RemoveAt(0);
+                        continue;
+                    }
                 }
                 // Waits until the head entry is due. The head is read again afterwards because
                 // Queue may have inserted another entry in front of it during the sleep.
-                if (nextTask.Item3 > DateTime.Now)
+                var wait = nextTask.Item3 - DateTime.Now;
+                if (wait > TimeSpan.Zero)
                 {
-                    System.Threading.Thread.Sleep(nextTask.Item3 - DateTime.Now);
+                    System.Threading.Thread.Sleep(wait);
                 }
-                if (queue.Count == 0) return;
-                nextTask = queue[0];
-                queue.RemoveAt(0);
+                lock (queue)
+                {
+                    if (queue.Count == 0) return;
+                    nextTask = queue[0];
+                    queue.RemoveAt(0);
+                }
                 if (nextTask.Item2.ChangeType == WatcherChangeTypes.Deleted)
                 {
                     this.HandleFileDelete(nextTask.Item1, nextTask.Item2);
@@ -159,7 +179,6 @@ namespace GarriDex.Listeners
                     this.AddChangeProject(nextTask.Item1, nextTask.Item2.FullPath);
                 }
             }
-            CurrentState = State.Pending;
             if (ChangedProjects.Count == 0) return;
             EnvDTE.Project[] array;
             lock (locker)
@@ -169,10 +188,10 @@ namespace GarriDex.Listeners
                 ChangedProjects.Clear();
             }
             // Parallel.ForEach does not await the async lambda, so Run returns once every build
-            // has started.
+            // has started. A failed build is logged, not rethrown on a pool thread.
             Parallel.ForEach(array, async proj =>
             {
-                await EgretHost.BuildProject(ProjectHelper.GetRootFolder(proj));
+                await EgretHost.BuildProject(ProjectHelper.GetRootFolder(proj)).HandleErrors("Build Project");
             });
         }
 
