@@ -133,7 +133,6 @@ namespace GarriDex.Listeners
 
         void Run()
         {
-            CurrentState = State.Running;
             Tuple<EnvDTE.Project, FileSystemEventArgs, DateTime> nextTask;
             while (true)
             {
