@@ -13,7 +13,7 @@ namespace GarriDex
         public const string guidGarriDexCmdSetString = "fddfa12f-d943-4c8a-aa3a-f01223c2aa20";
         
         /// <summary>
-        /// Must equal the Guid attribute on MyToolWindow, which uses the same value.
+        /// The Guid attribute of MyToolWindow.
         /// </summary>
         public const string guidToolWindowPersistanceString = "1a2fc1f5-80f2-49de-8a49-b33306661bdf";
         public const string guidPopupWindowPersistanceString = "1a2fc1f5-80f2-49de-8a49-b33306661bd1";

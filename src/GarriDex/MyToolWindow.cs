@@ -18,7 +18,7 @@ namespace GarriDex
     /// This class derives from the ToolWindowPane class provided from the MPF in order to use its
     /// implementation of the IVsWindowPane interface.
     /// </summary>
-    [Guid("1a2fc1f5-80f2-49de-8a49-b33306661bdf")]
+    [Guid(GuidList.guidToolWindowPersistanceString)]
     public class MyToolWindow : ToolWindowPane
     {
         /// <summary>

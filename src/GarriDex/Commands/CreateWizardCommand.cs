@@ -125,7 +125,7 @@ namespace GarriDex.Commands
         public override int CommandId
         {
             // Within the 0x3000 limit that the base class documents.
-            get { return 259; }
+            get { return (int)PkgCmdIDList.cmdidCreateWizard; }
         }
         /// <summary>
         /// An existing web.config is left untouched. A new one maps .json, .thm, .fnt and .exml to

@@ -29,24 +29,24 @@ namespace GarriDex.Menus
         public void SetupCommands()
         {
             // Setup build menu.
-            var menuCommandId = new CommandID(GuidList.guidSolutionExplorerCmdSet, 0x1000);
+            var menuCommandId = new CommandID(GuidList.guidSolutionExplorerCmdSet, (int)PkgCmdIDList.cmdidEgretBuildMenuCommand);
             // Only this command and the auto-build one are OleMenuCommand, the type that exposes
             // BeforeQueryStatus.
             var menuItem = new OleMenuCommand(async (s, e) => await Execute(BuildType.Build), menuCommandId);
             _mcs.AddCommand(menuItem);
 
             // Setup engine menu.
-            var menuEngineCommandId = new CommandID(GuidList.guidSolutionExplorerCmdSet, 0x1001);
+            var menuEngineCommandId = new CommandID(GuidList.guidSolutionExplorerCmdSet, (int)PkgCmdIDList.cmdidEgretBuildEngineMenuCommand);
             var menuEngineItem = new MenuCommand(async (s, e) => await Execute(BuildType.Engine), menuEngineCommandId);
             _mcs.AddCommand(menuEngineItem);
 
             // Setup publish menu.
-            var menuPublishCommandId = new CommandID(GuidList.guidSolutionExplorerCmdSet, 0x1002);
+            var menuPublishCommandId = new CommandID(GuidList.guidSolutionExplorerCmdSet, (int)PkgCmdIDList.cmdidEgretPublishMenuCommand);
             var menuPublishItem = new MenuCommand(async (s, e) => await Execute(BuildType.Publish), menuPublishCommandId);
             _mcs.AddCommand(menuPublishItem);
 
             // Setup automatic build menu item.
-            var menuAutoBuildCommandId = new CommandID(GuidList.guidSolutionExplorerCmdSet, 0x1004);
+            var menuAutoBuildCommandId = new CommandID(GuidList.guidSolutionExplorerCmdSet, (int)PkgCmdIDList.cmdidAutoBuildMenuCommand);
             // Declared before assignment so the handler lambda can capture the command and toggle
             // its own check state.
             OleMenuCommand menuAutoBuild = null;

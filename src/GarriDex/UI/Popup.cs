@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace GarriDex.UI
 {
-    [System.Runtime.InteropServices.Guid("1a2fc1f5-80f2-49de-8a49-b33306661bd1")]
+    [System.Runtime.InteropServices.Guid(GuidList.guidPopupWindowPersistanceString)]
     public class Popup : ToolWindowPane
     {
         /// <summary>
