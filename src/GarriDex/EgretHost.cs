@@ -131,8 +131,7 @@ namespace GarriDex
             Logger.Log(string.Format(Resources.LogPublishProject, projectFolder));
 
             var args = string.Format(@"publish ""{0}""", projectFolder);
-            var result = await Execute(args, projectFolder);
-            return result;
+            return await Execute(args, projectFolder);
         }
 
         public async static Task<ProcessResult> UpgradeProject(string projectFolder)
@@ -291,8 +290,7 @@ namespace GarriDex
             }
 
             var args = string.Format("startserver -serveronly -sourcemap --port {0}", port);
-            var sf = EgretCmdPath;
-            var startInfo = new ProcessStartInfo(sf, args)
+            var startInfo = new ProcessStartInfo(EgretCmdPath, args)
             {
                 WindowStyle = ProcessWindowStyle.Hidden,
                 WorkingDirectory = folder
@@ -336,8 +334,7 @@ namespace GarriDex
 
         private async static Task<ProcessResult> Execute(string args, string workDir = null)
         {
-            var path = EgretCmdPath;
-            var startInfo = new ProcessStartInfo(path, args)
+            var startInfo = new ProcessStartInfo(EgretCmdPath, args)
             {
                 WorkingDirectory = workDir ?? string.Empty,
             };

@@ -62,11 +62,10 @@ namespace GarriDex {
 				releaseFolder = Path.Combine(rootFolder,"bin-release");
 			}
 			var webConfigFile = Path.Combine(rootFolder, "web.config");
-			var paths = new[] { webConfigFile, Path.Combine(releaseFolder, "web.config") };
 			// A failed web.config copy is ignored, so the release folder still opens.
 			try {
 				if (File.Exists(webConfigFile)) {
-					File.Copy(webConfigFile, paths[1], true);
+					File.Copy(webConfigFile, Path.Combine(releaseFolder, "web.config"), true);
 				}
 			} catch (Exception) {
 

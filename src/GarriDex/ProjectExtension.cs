@@ -21,8 +21,7 @@ namespace GarriDex
                 return null;
             var json = File.ReadAllText(egretProperties,Encoding.UTF8);
             var obj = JObject.Parse(json);
-            var version = obj["egret_version"].Value<string>();
-            return version;
+            return obj["egret_version"].Value<string>();
         }
 
 

@@ -16,8 +16,7 @@ namespace GarriDex
             {
                 groups[actionKey] = new TaskGroup(key, action, title, delay);
             }
-            var group = groups[actionKey];
-            await group.Insert(action, key);
+            await groups[actionKey].Insert(action, key);
         }
     }
 }

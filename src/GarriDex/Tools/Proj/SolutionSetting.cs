@@ -49,8 +49,7 @@ namespace GarriDex.Tools.Proj
 
             if (project == null)
             {
-                var alls = ProjectHelper.GetAllProjects();
-                foreach (var p in alls)
+                foreach (var p in ProjectHelper.GetAllProjects())
                 {
                     try
                     {
@@ -64,8 +63,7 @@ namespace GarriDex.Tools.Proj
             }
             else
             {
-                var ps = ReadSetting(project);
-                Projects[project] = ps;
+                Projects[project] = ReadSetting(project);
             }
         }
 

@@ -70,8 +70,7 @@ namespace GarriDex.UI.Create
             Templates.Items.Clear();
             Templates.ItemsSource = defaultTemplates;
 
-            var devices = EgretHost.EgretVersions;
-            this.CBVersions.ItemsSource = devices;
+            this.CBVersions.ItemsSource = EgretHost.EgretVersions;
             // The handler is attached before the index is set, so selecting the first version runs
             // it and loads that engine's templates.
             this.CBVersions.SelectionChanged += this.CBVersions_SelectionChanged;
@@ -87,7 +86,6 @@ namespace GarriDex.UI.Create
             var index = this.CBVersions.SelectedIndex;
             if (index < 0) return;
             var version = EgretHost.EgretVersions[index];
-            var root = version.Root;
             var file = Path.Combine(version.Root, "package.json");
             if (File.Exists(file) == false)
             {
