@@ -18,7 +18,7 @@ namespace GarriDex.Helpers
 
         #region Methods
 
-        #region CollapseAll()
+        #region Collapse()
         public static void Collapse()
         {
             // Kept in a static field because CollapseHierarchyItem runs DoDefaultAction on it.

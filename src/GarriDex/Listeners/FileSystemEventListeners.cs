@@ -17,7 +17,7 @@ namespace GarriDex.Listeners
         /// <summary>
         /// Keyed by project root folder, so each root has at most one watcher.
         /// </summary>
-        static Dictionary<string, FileSystemWatcher> watcheres = new Dictionary<string, FileSystemWatcher>();
+        static Dictionary<string, FileSystemWatcher> watchers = new Dictionary<string, FileSystemWatcher>();
 
         static QueueScheduler scheduler = new QueueScheduler();
 
@@ -26,9 +26,9 @@ namespace GarriDex.Listeners
             var root = ProjectHelper.GetRootFolder(Project);
             // A root seen before only has its watcher switched back on, so its handlers are never
             // attached a second time.
-            if (watcheres.ContainsKey(root))
+            if (watchers.ContainsKey(root))
             {
-                watcheres[root].EnableRaisingEvents = true;
+                watchers[root].EnableRaisingEvents = true;
                 return;
             }
             var watcher = new FileSystemWatcher();
@@ -67,7 +67,7 @@ namespace GarriDex.Listeners
             watcher.Changed += handler;
             watcher.Deleted += handler;
 
-            RenamedEventHandler re = (object source, RenamedEventArgs e) =>
+            RenamedEventHandler renamedHandler = (object source, RenamedEventArgs e) =>
             {
                 if (unwatchIfProjectUnload()) return;
                 // Renames bypass the scheduler. After 500 ms nothing happens if the new path is
@@ -85,9 +85,9 @@ namespace GarriDex.Listeners
                     Project.Save();
                 });
             };
-            watcher.Renamed += re;
+            watcher.Renamed += renamedHandler;
             // Stored before events are enabled.
-            watcheres[root] = watcher;
+            watchers[root] = watcher;
             watcher.EnableRaisingEvents = true;
         }
     }

@@ -20,7 +20,7 @@ namespace GarriDex.Listeners
     {
         private static EnvDTE80.Events2 m_events;
 
-        private static ProjectItemsEvents m_projectEvents;
+        private static ProjectItemsEvents m_projectItemsEvents;
         
         private static DocumentEvents m_docEvents;
 
@@ -43,11 +43,11 @@ namespace GarriDex.Listeners
             FileRenamedActions = new Dictionary<string, Func<ProjectItem, Task>> { { ".ts", RenamedTypeScriptFile } };
 
             m_events = (Events2)dte.Events;
-            m_projectEvents = m_events.ProjectItemsEvents;
+            m_projectItemsEvents = m_events.ProjectItemsEvents;
             m_docEvents = m_events.DocumentEvents;
-            m_projectEvents.ItemAdded += m_projectEvents_ItemAdded;
-            m_projectEvents.ItemRemoved += m_projectEvents_ItemRemoved;
-            m_projectEvents.ItemRenamed += m_projectEvents_ItemRenamed;
+            m_projectItemsEvents.ItemAdded += m_projectItemsEvents_ItemAdded;
+            m_projectItemsEvents.ItemRemoved += m_projectItemsEvents_ItemRemoved;
+            m_projectItemsEvents.ItemRenamed += m_projectItemsEvents_ItemRenamed;
             m_docEvents.DocumentSaved += m_docEvents_DocumentSaved;
         }
 
@@ -56,7 +56,7 @@ namespace GarriDex.Listeners
             TypeScriptActions.ModifiedTypeScriptFile(doc);
         }
 
-        private static async void m_projectEvents_ItemRenamed(ProjectItem item, string OldName)
+        private static async void m_projectItemsEvents_ItemRenamed(ProjectItem item, string OldName)
         {
             // The extension of the old name selects the rename handler, so a file renamed to
             // another type still gets its old type's rename action.
@@ -70,10 +70,10 @@ namespace GarriDex.Listeners
 
             // After the rename action, the item is also treated as newly added, so handlers for
             // the new extension run too.
-            m_projectEvents_ItemAdded(item);
+            m_projectItemsEvents_ItemAdded(item);
         }
 
-        private static async void m_projectEvents_ItemRemoved(ProjectItem item)
+        private static async void m_projectItemsEvents_ItemRemoved(ProjectItem item)
         {
             // EnvDTE FileNames is 1-based, so index 1 is the item's first file on disk.
             string fileName = item.FileNames[1];
@@ -89,7 +89,7 @@ namespace GarriDex.Listeners
             }
         }
 
-        private static async void m_projectEvents_ItemAdded(ProjectItem item)
+        private static async void m_projectItemsEvents_ItemAdded(ProjectItem item)
         {
             string fileName = item.FileNames[1];
 

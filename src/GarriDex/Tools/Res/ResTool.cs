@@ -15,7 +15,7 @@ namespace GarriDex.Tools.Res
     /// </summary>
     class ResTool
     {
-        #region Singlenton
+        #region Singleton
         public static readonly ResTool Instance = new ResTool();
 
         private ResTool()
