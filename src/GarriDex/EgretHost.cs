@@ -69,11 +69,6 @@ namespace GarriDex
             }
 
             //remove temp dir
-            var dirs = Directory.GetDirectories(projectFolderTemp, "*", SearchOption.AllDirectories).OrderByDescending(d => d.Length);
-            foreach (var dir in dirs)
-            {
-                Directory.Delete(dir, true);
-            }
             Directory.Delete(projectFolderTemp, true);
 
 
